@@ -316,12 +316,12 @@ namespace CYDAVIK.CacheServices.V1.Core
 
         public int GetFreeableDataAmount()
         {
-            return Math.Max(_maxCacheSize - GetNonClearableCacheDataOnDisk() + GetClearableCacheDataOnDisk(), 0);
+            return Math.Max(_maxCacheSize - GetTotalCachedDataOnDisk() + GetClearableCacheDataOnDisk(), 0);
         }
 
         public bool ClearCacheForSpace(int dataLength)
         {
-            int clearSize = dataLength - GetFreeableDataAmount();
+            int clearSize = dataLength - (_maxCacheSize - GetTotalCachedDataOnDisk());
             
             IEnumerable<CacheFile> cacheFilesToClear = GetCacheFiles(false);
 

@@ -1,0 +1,10 @@
+namespace CYDAVIK.CacheServices.V1.Events
+{
+    public enum CacheEventType
+    {
+        Stored,
+        Loaded,
+        Failed,
+        Exception
+    }
+}

@@ -1,0 +1,7 @@
+namespace CYDAVIK.CacheServices.V1.Interfaces
+{
+    public interface IPathIO
+    {
+        string GetDirectoryName(string path);
+    }
+}
