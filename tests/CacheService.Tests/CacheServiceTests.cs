@@ -40,10 +40,10 @@ namespace CYDAVIK.CacheServices.V1.Tests
             return new CacheService(new JsonService(), new LogService());
         }
 
-        private Exception Store(string key, int size, int priority = 0, string filePath = null)
+        private Exception Store(string key, int size, int priority = 0)
         {
             Exception failure = null;
-            _cacheService.StoreOnDisk(new CacheFile { CacheKey = key, FilePath = filePath, Priority = priority }, new byte[size])
+            _cacheService.StoreOnDisk(new CacheFile { CacheKey = key, Priority = priority }, new byte[size])
                 .Catch(exception => failure = exception);
             return failure;
         }
