@@ -64,6 +64,12 @@ namespace CYDAVIK.CacheServices.V1.Tests
 
             Assert.Equal(3, reloaded.Size);
             Assert.Equal(1, reloaded.AccessCount);
+
+            foreach (string damaged in new[] { "{\"Files\": [", "" })
+            {
+                File.WriteAllText("AppCache/manifest.json", damaged);
+                Assert.Empty(Open().CacheManifest.Files);
+            }
         }
 
         [Fact]

@@ -84,15 +84,11 @@ namespace CYDAVIK.CacheServices.V1.Core
                 try
                 {
                     text = _fileIO.ReadAllText(manifestLocation);
+                    _cacheManifest = _jsonService.Deserialize<CacheManifest>(text) ?? _cacheManifest;
                 }
                 catch(Exception exception)
                 {
                     LogException(exception);
-                }
-
-                if (text != null)
-                {
-                    _cacheManifest = _jsonService.Deserialize<CacheManifest>(text);
                 }
             }
             else
