@@ -80,10 +80,9 @@ namespace CYDAVIK.CacheServices.V1.Core
             Log("CacheService: Cache Location: {0}", manifestLocation);
             if (_fileIO.Exists(manifestLocation))
             {
-                string text = null;
                 try
                 {
-                    text = _fileIO.ReadAllText(manifestLocation);
+                    string text = _fileIO.ReadAllText(manifestLocation);
                     _cacheManifest = _jsonService.Deserialize<CacheManifest>(text) ?? _cacheManifest;
                 }
                 catch(Exception exception)
